@@ -1,0 +1,8 @@
+namespace GOV.LANTERIX.MELMELIN.PELSALIO.Library.Enumerations
+{
+    public enum eImageFeature
+    {
+        Width,
+        Height
+    }
+}
