@@ -129,18 +129,18 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Tests
 
         /// <summary>The minimal XML transaction that passes the default tables.</summary>
         internal const string ConformingXml =
-            "<itl:NISTBiometricInformationExchangePackage xmlns:itl=\"http://biometrics.nist.gov/standard/2011\" xmlns:nc=\"http://niem.gov/niem/niem-core/2.0\" xmlns:ansi-nist=\"http://niem.gov/niem/biometrics/1.0\">" +
-            "<itl:PackageInformationRecord><ansi-nist:Transaction>" +
-            "<ansi-nist:TransactionCategoryCode>CRM</ansi-nist:TransactionCategoryCode>" +
-            "<ansi-nist:TransactionDestinationOrganization><nc:OrganizationIdentification><nc:IdentificationID>DAI000000</nc:IdentificationID></nc:OrganizationIdentification></ansi-nist:TransactionDestinationOrganization>" +
-            "<ansi-nist:TransactionOriginatingOrganization><nc:OrganizationIdentification><nc:IdentificationID>ORI000000</nc:IdentificationID></nc:OrganizationIdentification></ansi-nist:TransactionOriginatingOrganization>" +
-            "<ansi-nist:TransactionControlIdentification><nc:IdentificationID>TCN0001</nc:IdentificationID></ansi-nist:TransactionControlIdentification>" +
-            "</ansi-nist:Transaction></itl:PackageInformationRecord>" +
-            "<itl:PackageFingerprintImageRecord><ansi-nist:ImageReferenceIdentification><nc:IdentificationID>02</nc:IdentificationID></ansi-nist:ImageReferenceIdentification>" +
-            "<ansi-nist:FingerprintImage><ansi-nist:ImageCaptureDetail><ansi-nist:CaptureOrganization><nc:OrganizationIdentification><nc:IdentificationID>ORI000000</nc:IdentificationID></nc:OrganizationIdentification></ansi-nist:CaptureOrganization></ansi-nist:ImageCaptureDetail>" +
-            "<ansi-nist:ImageCompressionAlgorithmText>PNG</ansi-nist:ImageCompressionAlgorithmText>" +
-            "<ansi-nist:FingerprintImagePosition><ansi-nist:FingerPositionCode>1</ansi-nist:FingerPositionCode></ansi-nist:FingerprintImagePosition></ansi-nist:FingerprintImage>" +
-            "</itl:PackageFingerprintImageRecord></itl:NISTBiometricInformationExchangePackage>";
+            "<itl:BiometricInformationExchangePackage xmlns:itl=\"urn:example:itl\" xmlns:nc=\"urn:example:nc\" xmlns:bio=\"urn:example:bio\">" +
+            "<itl:PackageInformationRecord><bio:Transaction>" +
+            "<bio:TransactionCategoryCode>CRM</bio:TransactionCategoryCode>" +
+            "<bio:TransactionDestinationOrganization><nc:OrganizationIdentification><nc:IdentificationID>DAI000000</nc:IdentificationID></nc:OrganizationIdentification></bio:TransactionDestinationOrganization>" +
+            "<bio:TransactionOriginatingOrganization><nc:OrganizationIdentification><nc:IdentificationID>ORI000000</nc:IdentificationID></nc:OrganizationIdentification></bio:TransactionOriginatingOrganization>" +
+            "<bio:TransactionControlIdentification><nc:IdentificationID>TCN0001</nc:IdentificationID></bio:TransactionControlIdentification>" +
+            "</bio:Transaction></itl:PackageInformationRecord>" +
+            "<itl:PackageFingerprintImageRecord><bio:ImageReferenceIdentification><nc:IdentificationID>02</nc:IdentificationID></bio:ImageReferenceIdentification>" +
+            "<bio:FingerprintImage><bio:ImageCaptureDetail><bio:CaptureOrganization><nc:OrganizationIdentification><nc:IdentificationID>ORI000000</nc:IdentificationID></nc:OrganizationIdentification></bio:CaptureOrganization></bio:ImageCaptureDetail>" +
+            "<bio:ImageCompressionAlgorithmText>PNG</bio:ImageCompressionAlgorithmText>" +
+            "<bio:FingerprintImagePosition><bio:FingerPositionCode>1</bio:FingerPositionCode></bio:FingerprintImagePosition></bio:FingerprintImage>" +
+            "</itl:PackageFingerprintImageRecord></itl:BiometricInformationExchangePackage>";
 
         [Fact]
         public void XmlChecksFollowTheXPathsAndLevels()
