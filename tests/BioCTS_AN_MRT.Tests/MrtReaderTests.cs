@@ -107,8 +107,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Tests
         public void FileWithNoRootElementRaisesWithItsPath()
         {
             var config = Write("empty.xml", "<?xml version=\"1.0\"?>\n<!-- nothing -->");
-            var ex = Assert.Throws<XmlDocumentMissingRootElementException>(() => Read(config));
+            var reader = new ANSI_PELSALIO_MRT_Reader(config, true);
+            var ex = Assert.Throws<XmlDocumentMissingRootElementException>(() => reader.ParseTables(true));
             Assert.Equal(config, ex.Document.DocumentPath);
+            // the Options tab reads only the error log of a reader whose worker ended with it
+            Assert.Equal(1, reader.ErrorReporter.MrtExceptionLog.TotalMrtExceptions);
 
             var table = Write("table.xml", "");
             config = Write("configs.xml", "<Configurations><Configuration Name=\"A\"><Table File=\"table.xml\" /></Configuration></Configurations>");

@@ -28,7 +28,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MR
 
         /// <summary>
         /// Null (and the fault logged) for a missing or malformed file.
-        /// A file with no root element raises XmlDocumentMissingRootElementException.
+        /// A file with no root element is logged and raises XmlDocumentMissingRootElementException.
         /// </summary>
         public static MrtXmlFile Load(string path, MrtErrorReporter_Abs reporter)
         {
@@ -49,6 +49,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MR
                     }
                     if (!hasRoot)
                     {
+                        // Logged as well, for callers that only see the error log of a reader
+                        // whose worker ended with this exception.
+                        file.Error(null, "no root element");
                         throw new XmlDocumentMissingRootElementException(path);
                     }
                 }
