@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
 
 namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 {

@@ -217,7 +217,6 @@ public partial class MainWindow {
   #endregion
 
   private List<byte> _previousBytes = new List<byte>();
-  private string _pathInEditor;
 
   private bool CheckDataChangedInEditor() {
     // Compares against the snapshot taken in EditorUiSetDataSources. Write() serializes the edited
@@ -438,12 +437,12 @@ public partial class MainWindow {
     // Dispatcher.Invoke is needed because this handler is also subscribed to the reader's
     // StatusUpdatedEvent from the worker thread, so it can be called off the UI thread.
     Dispatcher.Invoke(delegate {
-      TxtStatusConfiguration.Text = message;
+      LblConfigurationStatusMessages.Text = message;
     });
     Dispatcher.Invoke(delegate {
       // A null valid leaves the current foreground colour as it is, so only the text changes.
       if (valid == null) return;
-      TxtStatusConfiguration.Foreground = BitmapEffectLibrary.GetConfigStatusForeground((bool)valid);
+      LblConfigurationStatusMessages.Foreground = BitmapEffectLibrary.GetConfigStatusForeground((bool)valid);
     });
   }
 

@@ -19,7 +19,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
     using Library_AN.Cts;
     using Library_AN.Fields;
     using Library_AN.Records;
-    using MachineReadableFormats.ANSI_NIST_MRT;
+    using MachineReadableFormats.ANSI_PELSALIO_MRT;
 
     public partial class MainWindow
     {

@@ -310,7 +310,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             if (selectedConfigs.Count == 0)
             {
                 _batchInstance.UiElements.DataGrid.ItemsSource = _batchInstance.DataTableOfFilesAndConfigsToTest.AsDataView();
-                ResetBatchFileStats(clearResults: false);
+                ResetBatchFileStats(clearFileLoadedStats: false);
 
                 return;
             }
@@ -328,10 +328,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
             _batchInstance.UiElements.DataGrid.ItemsSource = _batchInstance.DataTableOfFilesAndConfigsToTest.AsDataView();
 
-            ResetBatchFileStats(clearResults: true);
+            ResetBatchFileStats(clearFileLoadedStats: true);
             // Re-adds the files that were already loaded so they get cells for the new
             // configuration columns.
-            SetBatchFiles(_batchInstance.FilePathsLoaded, append: false);
+            SetBatchFiles(_batchInstance.FilePathsLoaded, alertInvalidConfig: false);
         }
 
         /// <summary>
@@ -546,7 +546,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             if (clear)
                 BatchRemoveFiles();
 
-            SetBatchFiles(ofd.FileNames.ToList(), append: true);
+            SetBatchFiles(ofd.FileNames.ToList(), alertInvalidConfig: true);
         }
 
         private void BatchOutputMessage( string output )

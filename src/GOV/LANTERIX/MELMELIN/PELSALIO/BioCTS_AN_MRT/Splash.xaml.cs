@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.Abstract;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.DisplayOutput;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Abstract;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.DisplayOutput;
 using Image = System.Windows.Controls.Image;
 
 namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
@@ -39,7 +39,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             Controller.Instance();
             try
             {
-                ANSI_NIST_MRT_Reader reader = new ANSI_NIST_MRT_Reader(Controller.ConfigurationPath, true);
+                ANSI_PELSALIO_MRT_Reader reader = new ANSI_PELSALIO_MRT_Reader(Controller.ConfigurationPath, true);
                 reader.StatusUpdatedEvent += UpdateStatusLabel;
                 reader.ParseTables(true);
                 // On configuration errors, the error report is written and the method returns
@@ -56,7 +56,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 if (MainWindow.ReportMrtSummaries)
                 {
                     string mrtSummaryFile = System.IO.Path.Combine(Controller.MrtOutputDirectory, MainWindow.ConfigurationDirectoryName, string.Format("{0}_{1}_{2}{3}", Properties.Settings.Default.MrtSummaryFileName, System.IO.Path.GetFileNameWithoutExtension(Controller.ConfigurationPath), Library.FileIO.TimeStampFilesUtc, ".txt"));
-                    FileOutput.WriteToFile(mrtSummaryFile, reader.AnsiNistMrtSummaryReporter.Summary(), false);
+                    FileOutput.WriteToFile(mrtSummaryFile, reader.AnsiPelsalioMrtSummaryReporter.Summary(), false);
                 }                
                 MainWindow.ValidConfigsInFile = new System.Collections.Generic.List<MrtConfig>(reader.MrtConfigs);                
 

@@ -26,7 +26,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("GOV.LANTERIX.MELMELIN.NIST.BioCTS_AN_MRT.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
