@@ -415,6 +415,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             };
             editorScroll.Drop += EditorGroupBox_Drop;
             editorScroll.PreviewDrop += PreviewEditorGroupBox_Drop;
+            // One file only: the drag shows no drop effect for anything else.
+            editorScroll.PreviewDragEnter += GroupBox_PreviewDragEnter;
+            editorScroll.PreviewDragOver += GroupBox_PreviewDragEnter;
 
             LblOverallResults = new Label();
 
