@@ -14,7 +14,6 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
     using System.Windows.Navigation;
     using Input;
     using Library;
-    using Library.Properties;
     using Library_AN;
     using Library_AN.Cts;
     using Library_AN.Fields;

@@ -12,8 +12,6 @@ using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Records;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Reporting;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Tests;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Tests.ANST;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Tests.INCITS_Record;
 using Microsoft.Win32;
 using MessageBox = System.Windows.MessageBox;
 using Binding = System.Windows.Data.Binding;

@@ -26,10 +26,7 @@ using NEncoding = System.Text.Encoding;
 using NRegex = System.Text.RegularExpressions.Regex;
 using WinFormsDialogResult = System.Windows.Forms.DialogResult;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.BatchResultCell;
-using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Mti;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Fields;
-using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Records.Type13;
-using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Utilities;
 using NHashAlgorithm = System.Security.Cryptography.HashAlgorithm;
 using NSha256Managed = System.Security.Cryptography.SHA256Managed;
 
