@@ -210,6 +210,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             DgBatchFiles.ContextMenuOpening += DgBatchFilesTrad_OnContextMenuOpening;
             DgBatchFiles.PreviewDrop += DgBatchFiles_Drop;
             DgBatchFiles.PreviewDragEnter += DgBatchFiles_PreviewDragEnter;
+            // One cell is one file under one configuration; row selections show the same results.
+            DgBatchFiles.SelectionUnit = DataGridSelectionUnit.Cell;
+            DgBatchFiles.SelectionChanged += DgBatchFiles_SelectionChanged;
 
             // DataGrid generates its cells itself, so per-cell mouse handlers can only be attached
             // through event setters in a cell style.

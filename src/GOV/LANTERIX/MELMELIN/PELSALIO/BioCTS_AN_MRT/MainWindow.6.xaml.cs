@@ -344,7 +344,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         {
             var rec = (sender as FrameworkElement)?.DataContext as TraditionalRecord;
             if (rec == null) return;
-            if (_loadedCts.Transaction.RecInfo.BinaryTypes.Contains(rec.RecordType))
+            if (rec.IsBinary)
             {
                 UI.AlertUser("Add Field", "Binary records have a fixed set of fields.");
                 return;
@@ -372,7 +372,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             }
             var rec = _loadedCts.Transaction.Records.FirstOrDefault(r => r.Fields.Contains(field));
             if (rec == null) return;
-            if (_loadedCts.Transaction.RecInfo.BinaryTypes.Contains(rec.RecordType))
+            if (rec.IsBinary)
             {
                 UI.AlertUser("Delete Field", "Binary records have a fixed set of fields.");
                 return;

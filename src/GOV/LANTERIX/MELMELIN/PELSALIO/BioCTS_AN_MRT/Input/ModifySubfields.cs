@@ -61,12 +61,12 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Input
 
             var subFields = _field.SubFields;
             if (subFields.Count > counts.Count) subFields.RemoveRange(counts.Count, subFields.Count - counts.Count);
-            while (subFields.Count < counts.Count) subFields.Add(new SubField { InformationItems = new List<InformationItem>() });
+            while (subFields.Count < counts.Count) subFields.Add(new SubField());
             for (var i = 0; i < counts.Count; i++)
             {
                 var items = subFields[i].InformationItems;
                 if (items.Count > counts[i]) items.RemoveRange(counts[i], items.Count - counts[i]);
-                while (items.Count < counts[i]) items.Add(new InformationItem { Data = new byte[0], ParentFieldNumber = _field.FieldNumber });
+                while (items.Count < counts[i]) items.Add(new InformationItem { ParentFieldNumber = _field.FieldNumber });
             }
             return true;
         }
