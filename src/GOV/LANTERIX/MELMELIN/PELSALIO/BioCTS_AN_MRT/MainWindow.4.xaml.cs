@@ -14,12 +14,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
     using System.Windows.Navigation;
     using Input;
     using Library;
-    using Library.Properties;
     using Library_AN;
     using Library_AN.Cts;
     using Library_AN.Fields;
     using Library_AN.Records;
-    using MachineReadableFormats.ANSI_NIST_MRT;
+    using MachineReadableFormats.ANSI_PELSALIO_MRT;
 
     public partial class MainWindow
     {

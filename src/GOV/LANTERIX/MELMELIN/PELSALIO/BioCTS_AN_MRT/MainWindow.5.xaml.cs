@@ -9,11 +9,9 @@ using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Reporting;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Fields;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Records;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.Reporting;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.Tests;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.Tests.ANST;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_NIST_MRT.Tests.INCITS_Record;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Reporting;
+using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Tests;
 using Microsoft.Win32;
 using MessageBox = System.Windows.MessageBox;
 using Binding = System.Windows.Data.Binding;
@@ -212,6 +210,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             DgBatchFiles.ContextMenuOpening += DgBatchFilesTrad_OnContextMenuOpening;
             DgBatchFiles.PreviewDrop += DgBatchFiles_Drop;
             DgBatchFiles.PreviewDragEnter += DgBatchFiles_PreviewDragEnter;
+            // One cell is one file under one configuration; row selections show the same results.
+            DgBatchFiles.SelectionUnit = DataGridSelectionUnit.Cell;
+            DgBatchFiles.SelectionChanged += DgBatchFiles_SelectionChanged;
 
             // DataGrid generates its cells itself, so per-cell mouse handlers can only be attached
             // through event setters in a cell style.
@@ -415,6 +416,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             };
             editorScroll.Drop += EditorGroupBox_Drop;
             editorScroll.PreviewDrop += PreviewEditorGroupBox_Drop;
+            // One file only: the drag shows no drop effect for anything else.
+            editorScroll.PreviewDragEnter += GroupBox_PreviewDragEnter;
+            editorScroll.PreviewDragOver += GroupBox_PreviewDragEnter;
 
             LblOverallResults = new Label();
 

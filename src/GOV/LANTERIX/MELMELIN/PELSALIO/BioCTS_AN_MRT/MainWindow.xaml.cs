@@ -26,10 +26,7 @@ using NEncoding = System.Text.Encoding;
 using NRegex = System.Text.RegularExpressions.Regex;
 using WinFormsDialogResult = System.Windows.Forms.DialogResult;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.BatchResultCell;
-using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Mti;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Fields;
-using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Records.Type13;
-using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Utilities;
 using NHashAlgorithm = System.Security.Cryptography.HashAlgorithm;
 using NSha256Managed = System.Security.Cryptography.SHA256Managed;
 
@@ -310,7 +307,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             if (selectedConfigs.Count == 0)
             {
                 _batchInstance.UiElements.DataGrid.ItemsSource = _batchInstance.DataTableOfFilesAndConfigsToTest.AsDataView();
-                ResetBatchFileStats(clearResults: false);
+                ResetBatchFileStats(clearFileLoadedStats: false);
 
                 return;
             }
@@ -328,10 +325,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
             _batchInstance.UiElements.DataGrid.ItemsSource = _batchInstance.DataTableOfFilesAndConfigsToTest.AsDataView();
 
-            ResetBatchFileStats(clearResults: true);
+            ResetBatchFileStats(clearFileLoadedStats: true);
             // Re-adds the files that were already loaded so they get cells for the new
             // configuration columns.
-            SetBatchFiles(_batchInstance.FilePathsLoaded, append: false);
+            SetBatchFiles(_batchInstance.FilePathsLoaded, alertInvalidConfig: false);
         }
 
         /// <summary>
@@ -546,7 +543,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             if (clear)
                 BatchRemoveFiles();
 
-            SetBatchFiles(ofd.FileNames.ToList(), append: true);
+            SetBatchFiles(ofd.FileNames.ToList(), alertInvalidConfig: true);
         }
 
         private void BatchOutputMessage( string output )
