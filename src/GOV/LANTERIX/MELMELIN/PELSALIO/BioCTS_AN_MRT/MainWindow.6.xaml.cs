@@ -52,8 +52,6 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             InitializeEditor();
             LblMrtTimestampExplain.Text = "Error logs and summaries carry the UTC time in their names, e.g. " + FileIO.TimeStampFilesUtc;
             LblTimestampExplain.Text = "Each batch test writes into a new folder named by its UTC start time, e.g. " + FileIO.TimeStampFilesUtc;
-            // There is no wizard to start.
-            BtnEditorWizard.Visibility = Visibility.Collapsed;
 
             SetConfigsAndUpdateGui(ValidConfigsInFile);
             UpdateConfigurationStatusLabel(GetConfigurationStatusMessage(ConfigurationInitializedCorrectly), ConfigurationInitializedCorrectly);
@@ -467,8 +465,9 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             var files = e.Data.GetData(DataFormats.FileDrop, false) as string[];
             if (files == null || files.Length != 1 || !File.Exists(files[0])) return;
             e.Handled = true;
-            if (!ContinueAfterDirtyFilePrompt()) return;
-            OpenFileInEditor(files[0], true);
+            if (!ContinueAfterDirtyFilePrompt() || !PreventXmlFileInEditor(files[0]) || !LoadFileAsNew(files[0])) return;
+            EditorUiSetDataSources();
+            EditorTestFile();
         }
 
         #endregion
