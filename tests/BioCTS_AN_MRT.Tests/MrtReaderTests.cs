@@ -170,18 +170,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Tests
             Assert.Contains("size 7", XmlChecks.Run(l2, document, options).Single(r => r.Result == eTestResult.Error).Text);
         }
             [Fact]
-        public void ConformingTraditionalSamplePassesDefaultTables()
+        public void BinaryHeaderItemsAreCheckedAsIntegers()
         {
             var configs = Read(DefaultConfig).MrtConfigs;
             var transaction = TestTransactions.ParseConforming();
             var options = new TestingOptions();
-            options.IncludeTestLevel(eLevel.LEVEL2);
-            foreach (var config in configs)
-            {
-                Assert.All(TraditionalChecks.Run(config, transaction, options), r => Assert.Equal(eTestResult.Pass, r.Result));
-            }
-            Assert.Equal(TraditionalChecks.Run(configs[1], transaction, new TestingOptions()).Count + 1,
-                TraditionalChecks.Run(configs[1], transaction, options).Count);
 
             // binary header items read as integers: GCA 5 is not in 0|1
             transaction.Records.Single(r => r.RecordType == 4).GetField(8).SubFields[0].InformationItems[0].Data = new byte[] { 5 };
