@@ -92,13 +92,15 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Tests
         [InlineData("truncated in the Type-4 record", 2)]
         [InlineData("junk after the last record", 4)]
         [InlineData("empty", 0)]
-        public void BadFileGivesOneCriticalResultAndNoException(string name, int recordsRead)
+        [InlineData("not a transaction", 0)]
+        public void BadFileGivesOneCriticalResultAndNoExceptionAndIsWrittenBackAsItWas(string name, int recordsRead)
         {
             var good = Conforming();
             var type14 = ParseConforming().Records[3].Data.Length;
             var bytes = name == "truncated in 14.999" ? good.Take(good.Length - 20)
                 : name == "truncated in the Type-4 record" ? good.Take(good.Length - type14 - 30)
-                : name == "empty" ? good.Take(0) : good.Concat(new byte[] { 9, 9, 9 });
+                : name == "empty" ? good.Take(0)
+                : name == "not a transaction" ? System.Text.Encoding.ASCII.GetBytes(name) : good.Concat(new byte[] { 9, 9, 9 });
             var path = Path.GetTempFileName();
             try
             {
@@ -109,6 +111,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Tests
                 Assert.Equal(recordsRead, cts.Transaction.Records.Count);
                 Assert.Equal(eTestResult.Critical, Assert.Single(cts.Results).Result);
                 Assert.NotEmpty(cts.FileUnderTest_SHA2_512_Hash);
+                // the editor tests Parse(Write()): the same fault, and Save gives the file back
+                var error = cts.Transaction.ParseError;
+                Assert.Equal(bytes, cts.Transaction.Write());
+                cts.Transaction.Parse(cts.Transaction.Write());
+                Assert.Equal(error, cts.Transaction.ParseError);
             }
             finally
             {

@@ -37,15 +37,20 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN
         [XmlIgnore]
         public List<string> UserDefinedFieldDataOverrides { get; } = new List<string>();
 
+        /// <summary>The bytes from where the last Parse stopped; empty after a clean parse.</summary>
+        private byte[] _unparsed = new byte[0];
+
         /// <summary>
-        /// Reads the records. Never throws on bad data: sets ParseError and keeps the records read
-        /// before the fault. A tagged record whose x.001 does not end it on an FS is cut at its FS.
+        /// Reads the records. Never throws on bad data: sets ParseError, keeps the records read
+        /// before the fault and the bytes from the fault on, which Write() gives back. A tagged
+        /// record whose x.001 does not end it on an FS is cut at its FS.
         /// </summary>
         public void Parse(byte[] data)
         {
             Data = data;
             Records.Clear();
             ParseError = null;
+            _unparsed = new byte[0];
             try
             {
                 ParseRecords(data ?? new byte[0]);
@@ -53,6 +58,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN
             catch (Exception e)
             {
                 ParseError = $"Record {Records.Count + 1}: {e.Message}";
+                _unparsed = data?.Skip(Records.Sum(r => r.Data.Length)).ToArray() ?? new byte[0];
             }
         }
 
@@ -140,10 +146,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN
             return toc;
         }
 
-        /// <summary>The records' bytes as their fields give them now.</summary>
+        /// <summary>The records' bytes as their fields give them now, then the bytes the last Parse did not read.</summary>
         public byte[] Write()
         {
-            return Records.SelectMany(r => r.Write()).ToArray();
+            return Records.SelectMany(r => r.Write()).Concat(_unparsed).ToArray();
         }
 
         /// <summary>Sets every record's length field to its real length.</summary>
