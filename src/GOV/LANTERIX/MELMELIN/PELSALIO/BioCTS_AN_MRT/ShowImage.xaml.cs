@@ -120,8 +120,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         /// <returns></returns>
         private static object AttemptRaw(byte[] imageData, int width, int height)
         {
-            // The stride is the width, so each row is taken as exactly width bytes.
-            int oldStride = width;
+            // The stride is the width rounded up to a multiple of four, as PadLines pads each row.
+            int oldStride = (width + 3) / 4 * 4;
             byte[] lines = PadLines(imageData, height, width);
             Bitmap bitmap;
             try
@@ -249,10 +249,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         /// <returns></returns>
         private static byte[] PadLines(byte[] bytes, int rows, int columns)
         {
-            // Copies rows bytes-per-row unchanged. Source data must hold at least rows*columns
-            // bytes, or BlockCopy throws.
+            // Copies each row into a row padded to a multiple of four bytes. Source data must hold
+            // at least rows*columns bytes, or BlockCopy throws.
             int columnCount = columns;
-            int padding = columns;
+            int padding = (columns + 3) / 4 * 4;
             byte[] newBytes = new byte[padding * rows];
             for (int i = 0; i < rows; i++)
             {
