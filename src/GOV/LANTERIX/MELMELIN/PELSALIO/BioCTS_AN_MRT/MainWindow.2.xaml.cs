@@ -453,6 +453,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 // PreviewMouseRightButtonDown fires before ContextMenuOpening; setting the flag
                 // here lets the following menu open.
                 _rightClickedRowTrad = true;
+                // The menu acts on SelectedCells[0], so the right-clicked cell becomes the only one.
+                DgBatchFiles.UnselectAllCells();
                 control.IsSelected = true;
                 e.Handled = true;
             }

@@ -434,7 +434,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 // an exception is thrown if the selected file is no longer named that same as it was sent to the batch
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                ChangeComboBoxConfigsSelection(GetSelectedCellConfigName());
+                // The combo box holds GetName(true), which may differ from the column's name.
+                ChangeComboBoxConfigsSelection(GetSelectedCellConfiguration()?.GetName(true));
                 OpenFileInEditor(curr);
             }
             catch (Exception)
