@@ -300,6 +300,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 TextWrapping = TextWrapping.Wrap,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto
             };
+            // Whenever the output text is replaced, the search starts again from its top.
+            TxtBatchOutput.TextChanged += (o, args) => { if (_search != null) _search.LastIndex = 0; };
 
             // The editor tab builds its own copies of these status items because a WPF element can
             // have only one parent.
@@ -467,18 +469,21 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             deselectAllLink.Click += ConfigsDeselectAll_OnClick;
             ConfigsDeselectAll = new TextBlock(deselectAllLink) { Margin = new Thickness(10, 0, 0, 0) };
 
+            // The links get a row of their own: UpdateCheckBoxConfigs clears GridConfigsSelected.
             GridConfigsSelected = new Grid();
-            GridConfigsSelected.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            GridConfigsSelected.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            AddToGrid(GridConfigsSelected, ConfigsSelectAll, 0, 0);
-            AddToGrid(GridConfigsSelected, ConfigsDeselectAll, 0, 1);
+            var selectLinksGrid = new Grid();
+            selectLinksGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            selectLinksGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            AddToGrid(selectLinksGrid, ConfigsSelectAll, 0, 0);
+            AddToGrid(selectLinksGrid, ConfigsDeselectAll, 0, 1);
 
             LblConfigurationStatusMessages = new TextBlock { TextWrapping = TextWrapping.Wrap };
 
-            DataGridConfigs = CreateRowGrid(3);
+            DataGridConfigs = CreateRowGrid(4);
             AddToGrid(DataGridConfigs, CreateBrowsePanel(TxtConfigurationPath, BtnBrowseForConfigurationPath), 0, 0);
             AddToGrid(DataGridConfigs, GridConfigsSelected, 1, 0);
-            AddToGrid(DataGridConfigs, LblConfigurationStatusMessages, 2, 0);
+            AddToGrid(DataGridConfigs, selectLinksGrid, 2, 0);
+            AddToGrid(DataGridConfigs, LblConfigurationStatusMessages, 3, 0);
 
             // Edits in either output box mark the options dirty. TextChanged is also raised when
             // the text is set from code.

@@ -90,7 +90,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             TabControl.SelectedIndex = (int)tab;
         }
 
-        /// <summary>One Search window serves the whole session; it only hides when closed.</summary>
+        /// <summary>
+        /// One Search window serves the whole session; it only hides when closed, so once loaded
+        /// it stays open and OverrideQuery shows it again.
+        /// </summary>
         private void StartSearch()
         {
             if (_search == null)
@@ -99,7 +102,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 _search.TextFound += Dlg_TextFound;
             }
             _search.BoxToSearch = CurrentTextToSearch;
-            _search.ShowIfPossible();
+            if (Search.IsOpen) _search.OverrideQuery();
+            else _search.ShowIfPossible();
         }
 
         /// <summary>Minimizing the output folder applies only when it is shown.</summary>
