@@ -603,6 +603,12 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                     TxtConfigurationPath.Text = configFilePath;
                     _optionsConfigFileReader.RunWorkerAsync();
                 }
+                else
+                {
+                    // No worker starts for a missing file, so the controls are restored here.
+                    ElementsEnableAfterConfigFileLoadCancel();
+                    CleanUpAfterConfigLoad(previousTabStatus);
+                }
             }
             catch(XmlDocumentMissingRootElementException ex)
             {
