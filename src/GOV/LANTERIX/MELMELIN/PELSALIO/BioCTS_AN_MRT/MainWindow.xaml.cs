@@ -183,7 +183,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         {
             if (!_editorParsedBytesIntoTransaction)
             {
-                var name = _selectedConfig.GetName();
+                var name = _selectedConfig?.GetName();
 
                 UI.WarnUser("Data Not Parsed",
                     $"The file could not be parsed into a Transaction" +
@@ -339,13 +339,13 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         /// <returns>The currently selected cell.</returns>
         protected int GetSelectedCellColumnIndex()
         {
-            // The column's DisplayIndex is used directly as the DataTable column index. Returns -1
-            // when no cell is selected.
+            // The column's place in the grid's Columns, which follows the DataTable's columns
+            // whatever order the user drags them into. Returns -1 when no cell is selected.
             var cells = DgBatchFiles.SelectedCells;
 
             return cells == null || cells.Count < 1
                        ? -1
-                       : cells[0].Column.DisplayIndex;
+                       : DgBatchFiles.Columns.IndexOf(cells[0].Column);
         }
 
         protected string GetSelectedCellConfigName()
@@ -395,11 +395,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         {
             var cells = DgBatchFiles.SelectedCells;
 
-            // The row index is the item's position in the grid's Items collection. Returns -1 when
-            // no cell is selected.
+            // The row index is the item's row in the DataTable, whatever the grid's sort order.
+            // Returns -1 when no cell is selected.
             return cells == null || cells.Count < 1
                        ? -1
-                       : DgBatchFiles.Items.IndexOf(cells[0].Item);
+                       : _batchInstance.DataTableOfFilesAndConfigsToTest.Rows.IndexOf(((DataRowView)cells[0].Item).Row);
         }
 
         /// <summary>
