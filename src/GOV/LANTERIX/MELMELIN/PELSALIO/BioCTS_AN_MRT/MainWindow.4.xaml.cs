@@ -222,9 +222,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 return;
 
             // FileMode.Create overwrites an existing file of the same name.
-            var t = new FileStream(save.FileName, FileMode.Create);
-            t.Write(ii.Data, 0, ii.Data.Length);
-            t.Close();
+            using (var t = new FileStream(save.FileName, FileMode.Create))
+            {
+                t.Write(ii.Data, 0, ii.Data.Length);
+                t.Close();
+            }
 
 
             // The success message appears only when the written file is non-empty; zero-length
@@ -459,7 +461,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             //this is the UI element that the user is typing in
             var txt = (TextBox)sender;
             var currentData = ii.DataString;
-            var attemptToSetTo = txt.Text;
+            // The text as it would be with the typed characters in place of the selection.
+            var attemptToSetTo = txt.Text.Remove(txt.SelectionStart, txt.SelectionLength).Insert(txt.SelectionStart, e.Text);
             uint length = Library.Hex.HexStringLengthInNibbles(attemptToSetTo);
             
             var status = CheckBinaryDataLength(ii, length, true);

@@ -89,10 +89,12 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                     return;
                 }
                 // FileMode.Create replaces any file already at the chosen path.
-                FileStream outFs = new FileStream(bivSaveFileDialog.FileName, FileMode.Create);
-                // Writes the embedded bytes exactly as stored, with no re-encoding.
-                outFs.Write(CurrentImageData.Data, 0, CurrentImageData.Data.Length);
-                outFs.Close();
+                using (FileStream outFs = new FileStream(bivSaveFileDialog.FileName, FileMode.Create))
+                {
+                    // Writes the embedded bytes exactly as stored, with no re-encoding.
+                    outFs.Write(CurrentImageData.Data, 0, CurrentImageData.Data.Length);
+                    outFs.Close();
+                }
             }
             catch (Exception)
             {
@@ -127,8 +129,12 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             try
             {
                 // A zero width or height, which is what an unknown size becomes, makes this
-                // constructor throw, and the method returns null.
-                bitmap = new Bitmap(width, height, oldStride, PixelFormat.Format8bppIndexed, Marshal.UnsafeAddrOfPinnedArrayElement(lines, 0));
+                // constructor throw, and the method returns null. The Bitmap owns its pixels, and
+                // the padded rows are copied in, so no pointer into a managed array is kept.
+                bitmap = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
+                BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
+                Marshal.Copy(lines, 0, bitmapData.Scan0, oldStride * height);
+                bitmap.UnlockBits(bitmapData);
                 ColorPalette colorPalette = bitmap.Palette;
                 Color[] entries = colorPalette.Entries;
                 // Builds a grey ramp. With 256 entries, index i maps to grey level i; with 16
@@ -185,8 +191,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 // block, and the catch returns null.
                 try
                 {
-                    var raw = AttemptRaw(imageData, width, height);
                     var image = new BitmapImage();
+                    using (var raw = (Bitmap)AttemptRaw(imageData, width, height))
                     using (var mem = new MemoryStream())
                     {
                         ((Bitmap)raw).Save(mem, ImageFormat.Png);
