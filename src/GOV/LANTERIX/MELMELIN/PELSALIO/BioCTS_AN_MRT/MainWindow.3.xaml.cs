@@ -140,9 +140,9 @@ public partial class MainWindow {
 
   public static void ReportMrtConfigErrors(string errorPath, ANSI_PELSALIO_MRT_ErrorReporter reporter) {
     var msg = string.Format(MrtConfigErrorsMessage, errorPath);
-    // The alert is shown before the report is written.
-    UI.AlertUser(MrtConfigErrorsAlertTitle, msg);
+    // The report is written before the alert, so the file it names is there to read.
     FileOutput.WriteAnMrtErrorReport(errorPath, reporter, true, false, false);
+    UI.AlertUser(MrtConfigErrorsAlertTitle, msg);
   }
 
   /// <summary>
@@ -188,8 +188,7 @@ public partial class MainWindow {
     try {
 
       Mouse.OverrideCursor = Cursors.Wait;
-      _pathInEditor = fileName;
-      var data = FileIO.Read(_pathInEditor);
+      var data = FileIO.Read(fileName);
       if (data == null) {
         UI.WarnUser("File Not Accessible", "The file could not be found on disk. The file may have been moved, modified, or otherwise made un-accessible.");
         return false;
@@ -201,12 +200,14 @@ public partial class MainWindow {
       _loadedCts = _selectedConfig == null ? null : new TraditionalCtsMrt(_selectedConfig, fileName, true, TestingOptions);
       if (_loadedCts == null) return false;
 
+      _pathInEditor = fileName;
       _loadedCts.FileUnderTestPath = _pathInEditor;
       UI.EnableElement(TabBatchTest);
       UI.EnableElement(TabOptions);
       return true;
     }
-    catch (Exception) {
+    catch (Exception ex) {
+      UI.WarnUser("Unable to Load File", string.Format("The file could not be loaded into the Traditional Transaction Editor: {0}", ex.Message));
       return false;
     }
     finally {

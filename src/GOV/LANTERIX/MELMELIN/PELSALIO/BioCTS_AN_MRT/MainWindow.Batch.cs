@@ -440,6 +440,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             }
             catch (Exception)
             {
+                Mouse.OverrideCursor = null;
                 UI.AlertUser("Unable to Load File", string.Format("The Selected File could not be loaded into the Traditional Transaction Editor.{0}", string.IsNullOrEmpty(curr) ? string.Empty : string.Format(" File Location: {0}", curr)));
             }
         }

@@ -61,9 +61,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 MainWindow.ValidConfigsInFile = new System.Collections.Generic.List<MrtConfig>(reader.MrtConfigs);                
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any exception skips the main window, and the splash just closes.
+                // Any exception is logged beside the exe and shown; the main window is skipped
+                // and the splash closes.
+                Library.FileIO.LogAllExceptionMessage(ex, true, MainWindow.AppDir);
                 exitApplication = true;
             }
         }
