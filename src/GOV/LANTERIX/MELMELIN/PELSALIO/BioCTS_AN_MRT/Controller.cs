@@ -36,10 +36,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             get { return Properties.Settings.Default.ConfigurationPath; }
             set
             {
-                var folder = File.Exists(value)
+                var path = File.Exists(value)
                     ? value
                     : DefaultConfigurationPath;
-                Properties.Settings.Default.ConfigurationPath = folder;
+                Properties.Settings.Default.ConfigurationPath = path;
                 Properties.Settings.Default.Save();
             }
         }

@@ -244,7 +244,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         /// Drag and Drop a file and ability to run tests.
         /// </summary>
         /// <param name="fileList"></param>
-        private void DgBatchFiles_Dropd(List<string> fileList)
+        private void DgBatchFiles_Dropped(List<string> fileList)
         {
             // A null list, such as a drop that carried no file paths, is ignored.
             if (fileList == null)

@@ -239,10 +239,10 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 return;
             }
             var col = _dtStats.Columns[cIdx];
-            BatchStats bcStrat;
+            BatchStats configStats;
             // The stats column name is the key into BatchStats; a column with no entry is left
             // unchanged.
-            if(!_batchInstance.BatchStats.TryGetValue(col.ColumnName, out bcStrat))
+            if(!_batchInstance.BatchStats.TryGetValue(col.ColumnName, out configStats))
             {
                 return;
             }
@@ -254,31 +254,31 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 switch(rIdx)
                 {
                     case 0:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.FilesLoaded].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.FilesLoaded].GetNew();
                         break;
                     case 1:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.FilesPassing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.FilesPassing].GetNew();
                         break;
                     case 2:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.FilesFailing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.FilesFailing].GetNew();
                         break;
                     case 3:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.TraditionalFilesLoaded].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesLoaded].GetNew();
                         break;
                     case 4:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.TraditionalFilesPassing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesPassing].GetNew();
                         break;
                     case 5:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.TraditionalFilesFailing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesFailing].GetNew();
                         break;
                     case 6:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.XmlFilesLoaded].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesLoaded].GetNew();
                         break;
                     case 7:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.XmlFilesPassing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesPassing].GetNew();
                         break;
                     case 8:
-                        row[cIdx] = bcStrat.Stats[eBatchStatType.XmlFilesFailing].GetNew();
+                        row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesFailing].GetNew();
                         break;
                 }
                 rIdx++;
@@ -436,7 +436,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         }
 
 
-        private void DataGridCell_MouseLeftButtonDown(object sender, MouseEventArgs e)
+        private void DataGridCell_PreviewMouseLeftButtonUp(object sender, MouseEventArgs e)
         {
             e.Handled = true;
             Mouse.OverrideCursor = Cursors.Wait;
@@ -477,7 +477,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         private void DgBatchFiles_Drop(object sender, DragEventArgs e)
         {
             var fileList = (string[])e.Data.GetData(DataFormats.FileDrop, false);
-            DgBatchFiles_Dropd(GetFilePathsAndFirstLevelDirFilePaths(fileList));
+            DgBatchFiles_Dropped(GetFilePathsAndFirstLevelDirFilePaths(fileList));
         }
 
 
@@ -782,8 +782,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                     IsChecked = true,
                     IsEnabled = true,
                 };
-                cb.Checked += cb_Click;
-                cb.Unchecked += cb_Click;
+                cb.Checked += cb_CheckedChanged;
+                cb.Unchecked += cb_CheckedChanged;
                 StackPanelOptionsConfigs.Children.Add(cb);
             }
             Grid.SetColumn(StackPanelOptionsConfigs, 0);

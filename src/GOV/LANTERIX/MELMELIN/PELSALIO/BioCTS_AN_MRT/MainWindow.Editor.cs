@@ -81,7 +81,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             Batch_Buttons_Preload();
             if (CliArgs != null && CliArgs.Length > 0)
             {
-                DgBatchFiles_Dropd(GetFilePathsAndFirstLevelDirFilePaths(CliArgs));
+                DgBatchFiles_Dropped(GetFilePathsAndFirstLevelDirFilePaths(CliArgs));
             }
         }
 

@@ -218,7 +218,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             // through event setters in a cell style.
             var cellStyle = new Style(typeof(DataGridCell));
             cellStyle.Setters.Add(new EventSetter(UIElement.PreviewMouseLeftButtonUpEvent,
-                new MouseButtonEventHandler(DataGridCell_MouseLeftButtonDown)));
+                new MouseButtonEventHandler(DataGridCell_PreviewMouseLeftButtonUp)));
             cellStyle.Setters.Add(new EventSetter(UIElement.PreviewMouseRightButtonDownEvent,
                 new MouseButtonEventHandler(DgBatchFileCell_OnPreviewMouseRightButtonDown)));
             cellStyle.Setters.Add(new EventSetter(Control.MouseDoubleClickEvent,

@@ -71,10 +71,10 @@ public partial class MainWindow {
 
   public static string MrtOutputDirectoryPath {
     get {
-      var udfPath = Properties.Settings.Default.MrtOutputPath;
+      var path = Properties.Settings.Default.MrtOutputPath;
       // A stored path that no longer exists falls back to the desktop instead of failing later on
       // write.
-      return Directory.Exists(udfPath) ? udfPath : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+      return Directory.Exists(path) ? path : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
     }
     set {
       // An invalid folder is never stored. The desktop path is saved in its place.
@@ -85,8 +85,8 @@ public partial class MainWindow {
 
   public static string OutputDirectoryPath {
     get {
-      var udfPath = Properties.Settings.Default.OutputPath;
-      return Directory.Exists(udfPath) ? udfPath : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+      var path = Properties.Settings.Default.OutputPath;
+      return Directory.Exists(path) ? path : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
     }
     set {
       Properties.Settings.Default.OutputPath = Directory.Exists(value) ? value : Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
@@ -240,15 +240,15 @@ public partial class MainWindow {
   private void CheckForEditorDirtyFile() {
     if (!FileIsDirty()) return;
 
-    var result1 = UI.QueryUser("Unsaved Changes in Editor File", "Do you want to save changes to the open file in the Editor before proceeding?");
+    var result = UI.QueryUser("Unsaved Changes in Editor File", "Do you want to save changes to the open file in the Editor before proceeding?");
     // Declining goes on without saving, and the caller carries on either way.
-    if (result1 == MessageBoxResult.Yes) SaveFileWithConfirm();
+    if (result == MessageBoxResult.Yes) SaveFileWithConfirm();
   }
 
   private bool CheckIfRecordLengthsNeedUpdating() {
     if (CheckDataLengthChange()) {
-      var result2 = UI.QueryUser("Modified Data Length", "Would you like to automatically adjust the Record Header lengths before continuing? The data length of the transaction has changed due to unsaved modifications in the Editor. If the Record Length fields were not adjusted to reflect these modifications, the data may not parse correctly.");
-      if (result2 == MessageBoxResult.Yes) {
+      var result = UI.QueryUser("Modified Data Length", "Would you like to automatically adjust the Record Header lengths before continuing? The data length of the transaction has changed due to unsaved modifications in the Editor. If the Record Length fields were not adjusted to reflect these modifications, the data may not parse correctly.");
+      if (result == MessageBoxResult.Yes) {
         RetestAndRefreshEditor();
         // Returns true only when the user accepted and the editor was retested and refreshed. A
         // declined prompt or an unchanged length both return false.
@@ -456,9 +456,9 @@ public partial class MainWindow {
     ElementsDisableWhileLoadingConfigFile();
     var ofd = FileIO.OpenFileDialog(false, "xml", "XML Configuration files (*.xml)|*.xml|All files (*.*)|*.*");
     var result = ofd.ShowDialog();
-    selectedConfigPath = result == System.Windows.Forms.DialogResult.OK;
+    configPathSelected = result == System.Windows.Forms.DialogResult.OK;
     // A cancelled dialog restores the controls that were disabled for loading.
-    if (!selectedConfigPath) {
+    if (!configPathSelected) {
       ElementsEnableAfterConfigFileLoadCancel();
       return;
     }
@@ -578,7 +578,7 @@ public partial class MainWindow {
 
   #region Batch - EventHandlers
 
-  private void cb_Click(object sender, RoutedEventArgs e) {
+  private void cb_CheckedChanged(object sender, RoutedEventArgs e) {
     Mouse.OverrideCursor = Cursors.Wait;
     SetupDataGrid();
     // Select and Deselect All are shown only when the file holds more than one valid

@@ -74,7 +74,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
         private bool
             previousTabStatus,
-            selectedConfigPath;
+            configPathSelected;
 
         private bool _editorParsedBytesIntoTransaction;
         private string _fileUnderTestHash;

@@ -81,15 +81,15 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 }
                 // The filter is built from the format enum name, so a format X offers "X File
                 // (*.X)" plus All Files.
-                SaveFileDialog bivSaveFileDialog = Library.FileIO.SaveFileDialog(defExt, filter);
-                bivSaveFileDialog.ShowDialog();
+                SaveFileDialog saveFileDialog = Library.FileIO.SaveFileDialog(defExt, filter);
+                saveFileDialog.ShowDialog();
                 // An empty FileName is treated as a cancelled dialog, and nothing is written.
-                if (bivSaveFileDialog.FileName == string.Empty)
+                if (saveFileDialog.FileName == string.Empty)
                 {
                     return;
                 }
                 // FileMode.Create replaces any file already at the chosen path.
-                using (FileStream outFs = new FileStream(bivSaveFileDialog.FileName, FileMode.Create))
+                using (FileStream outFs = new FileStream(saveFileDialog.FileName, FileMode.Create))
                 {
                     // Writes the embedded bytes exactly as stored, with no re-encoding.
                     outFs.Write(CurrentImageData.Data, 0, CurrentImageData.Data.Length);
@@ -123,7 +123,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         private static object AttemptRaw(byte[] imageData, int width, int height)
         {
             // The stride is the width rounded up to a multiple of four, as PadLines pads each row.
-            int oldStride = (width + 3) / 4 * 4;
+            int stride = (width + 3) / 4 * 4;
             byte[] lines = PadLines(imageData, height, width);
             Bitmap bitmap;
             try
@@ -133,7 +133,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 // the padded rows are copied in, so no pointer into a managed array is kept.
                 bitmap = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
                 BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
-                Marshal.Copy(lines, 0, bitmapData.Scan0, oldStride * height);
+                Marshal.Copy(lines, 0, bitmapData.Scan0, stride * height);
                 bitmap.UnlockBits(bitmapData);
                 ColorPalette colorPalette = bitmap.Palette;
                 Color[] entries = colorPalette.Entries;
@@ -258,11 +258,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             // Copies each row into a row padded to a multiple of four bytes. Source data must hold
             // at least rows*columns bytes, or BlockCopy throws.
             int columnCount = columns;
-            int padding = (columns + 3) / 4 * 4;
-            byte[] newBytes = new byte[padding * rows];
+            int stride = (columns + 3) / 4 * 4;
+            byte[] newBytes = new byte[stride * rows];
             for (int i = 0; i < rows; i++)
             {
-                Buffer.BlockCopy(bytes, columnCount * i, newBytes, padding * i, columnCount);
+                Buffer.BlockCopy(bytes, columnCount * i, newBytes, stride * i, columnCount);
             }
             return newBytes;
         }
