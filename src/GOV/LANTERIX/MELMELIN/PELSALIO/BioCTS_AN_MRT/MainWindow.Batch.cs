@@ -12,7 +12,6 @@ using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.BatchResultCell;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.BatchStatistics;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Cts;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Reporting;
-using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Transactions;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library.Classes;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library.Enumerations;
@@ -136,9 +135,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             var percentError = _batchInstance.UiElements.IndividualFilePercentError;
             var percentCriticalError = _batchInstance.UiElements.IndividualFilePercentCriticalError;
 
-            string blank = string.Empty;
-
-            percentCriticalError.Content = percentError.Content = percentWarn.Content = percentMessage.Content = percentOk.Content = percentTotal.Content = numberOfCriticalErr.Content = numberOfError.Content = numberOfWarn.Content = numberOfMessage.Content = numberOfOk.Content = numberOfTotal.Content = blank;
+            percentCriticalError.Content = percentError.Content = percentWarn.Content = percentMessage.Content = percentOk.Content = percentTotal.Content = numberOfCriticalErr.Content = numberOfError.Content = numberOfWarn.Content = numberOfMessage.Content = numberOfOk.Content = numberOfTotal.Content = string.Empty;
                 
             SetUserMessage(string.Empty, Colors.Transparent);
         }
@@ -552,7 +549,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
                     if (XmlOutputOption)
                     {
-                        Output.SetupTraditional_XmlSeralizerIfPossibleAndNecessary((TraditionalTransactionMrt)conformanceTestTrad.TransactionUnderTest);
+                        Output.SetupTraditional_XmlSeralizerIfPossibleAndNecessary(conformanceTestTrad.TransactionUnderTest);
                         xmlResultFilePath = FileIO.XmlOutputNoTimeStamp(Output.Traditional_XmlSeralizer, transactionPath, resultsDir, configName, conformanceTestTrad.TransactionUnderTest);
                     }
 

@@ -191,7 +191,6 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 return;
 
             var ty = ii.GetType();
-            var baseTy = typeof(InformationItem);
             var binTy = typeof(BinaryInformationItem);
             string filter, filtertext;
 

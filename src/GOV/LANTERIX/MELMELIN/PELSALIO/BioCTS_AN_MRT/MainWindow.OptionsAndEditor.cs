@@ -225,9 +225,8 @@ public partial class MainWindow {
     var previousBytes = _previousBytes.ToArray();
 
     var currentBytes = _loadedCts.Transaction.Write();
-    var bytesChanged = !ByteUtilities.ArraysAreEqual(previousBytes, currentBytes);
 
-    return bytesChanged;
+    return !ByteUtilities.ArraysAreEqual(previousBytes, currentBytes);
   }
 
   private bool CheckDataLengthChange() {
@@ -415,8 +414,7 @@ public partial class MainWindow {
     var sha = new Sha2_512();
     var data = _loadedCts.Transaction.Write();
     sha.ComputeByteArray(data);
-    var summary = sha.HashSummary;
-    return summary;
+    return sha.HashSummary;
   }
 
   private void GroupBox_PreviewDragEnter(object sender, DragEventArgs e) {
@@ -545,7 +543,7 @@ public partial class MainWindow {
   #region Options Config File Reader Events
 
   private void OptionsConfigFileReaderDoWork(object sender, DoWorkEventArgs e) {
-    MrtReader = new GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.ANSI_PELSALIO_MRT_Reader(configFilePath, true);
+    MrtReader = new ANSI_PELSALIO_MRT_Reader(configFilePath, true);
     // The subscription is made on the worker thread, so every status callback must marshal to the
     // UI thread.
     MrtReader.StatusUpdatedEvent += UpdateConfigurationStatusLabel;

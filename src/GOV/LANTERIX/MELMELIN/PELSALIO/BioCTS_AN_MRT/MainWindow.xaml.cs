@@ -22,13 +22,9 @@ using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Records;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.Cts;
 
-using NEncoding = System.Text.Encoding;
-using NRegex = System.Text.RegularExpressions.Regex;
 using WinFormsDialogResult = System.Windows.Forms.DialogResult;
 using GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT.BatchResultCell;
 using GOV.LANTERIX.MELMELIN.PELSALIO.Library_AN.Fields;
-using NHashAlgorithm = System.Security.Cryptography.HashAlgorithm;
-using NSha256Managed = System.Security.Cryptography.SHA256Managed;
 
 namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 {
@@ -282,10 +278,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         /// </summary>
         public int GetPathIdx()
         {
-            var idx = -1;
-
             return _batchInstance.DataTableOfFilesAndConfigsToTest == null
-                       ? idx
+                       ? -1
                        : _batchInstance.DataTableOfFilesAndConfigsToTest.Columns.Count - 1;
         }
 

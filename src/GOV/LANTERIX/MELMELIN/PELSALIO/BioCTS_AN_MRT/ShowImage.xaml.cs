@@ -195,7 +195,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                     using (var raw = (Bitmap)AttemptRaw(imageData, width, height))
                     using (var mem = new MemoryStream())
                     {
-                        ((Bitmap)raw).Save(mem, ImageFormat.Png);
+                        raw.Save(mem, ImageFormat.Png);
 
                         // Save leaves the stream at its end, so it is rewound before the decoder
                         // reads it.
@@ -219,15 +219,14 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                     return null;
                 }
             }
-            byte[] newImageData = imageData;
             //Render Image using System.Windows Library
             try
             {
                 // Null or empty data returns null, so the caller shows the placeholder image.
-                if (newImageData == null || newImageData.Length == 0) return null;
+                if (imageData == null || imageData.Length == 0) return null;
 
                 var image = new BitmapImage();
-                using (var mem = new MemoryStream(newImageData))
+                using (var mem = new MemoryStream(imageData))
                 {
                     mem.Position = 0;
                     image.BeginInit();
@@ -257,12 +256,11 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         {
             // Copies each row into a row padded to a multiple of four bytes. Source data must hold
             // at least rows*columns bytes, or BlockCopy throws.
-            int columnCount = columns;
             int stride = (columns + 3) / 4 * 4;
             byte[] newBytes = new byte[stride * rows];
             for (int i = 0; i < rows; i++)
             {
-                Buffer.BlockCopy(bytes, columnCount * i, newBytes, stride * i, columnCount);
+                Buffer.BlockCopy(bytes, columns * i, newBytes, stride * i, columns);
             }
             return newBytes;
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT;
-using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.Abstract;
 using GOV.LANTERIX.MELMELIN.PELSALIO.MachineReadableFormats.ANSI_PELSALIO_MRT.DisplayOutput;
 using Image = System.Windows.Controls.Image;
 
@@ -44,7 +43,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 reader.ParseTables(true);
                 // On configuration errors, the error report is written and the method returns
                 // before ValidConfigsInFile is set. The main window still opens.
-                if (((MrtErrorReporter_Abs) reader.ErrorReporter).MrtExceptionLog.TotalMrtExceptions != 0)
+                if (reader.ErrorReporter.MrtExceptionLog.TotalMrtExceptions != 0)
                 {
                     // A configuration path like "C:\cfg\tables.xml" gives
                     // "<setting>_tables_<timestamp>.txt".
