@@ -665,19 +665,18 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
                 foreach (DataRow row in _dtStats.Rows)
                 {
-                    // The row counter i must follow the order of AllStatLabels: rows 0, 3 and 6
-                    // show the loaded counts for all, traditional and XML files, and every other
-                    // row is reset to "0". Reordering the labels without changing these cases puts
-                    // counts on the wrong rows.
+                    // The row counter i follows AllStatLabels, whose rows are the statistic
+                    // numbers: the loaded counts for all, traditional and XML files go on their
+                    // rows, and every other row is reset to "0".
                     switch (i)
                     {
-                        case 0:
+                        case (int)eBatchStatType.FilesLoaded:
                             row[j] = stat.Stats[eBatchStatType.FilesLoaded].GetNew();
                             break;
-                        case 3:
+                        case (int)eBatchStatType.TraditionalFilesLoaded:
                             row[j] = stat.Stats[eBatchStatType.TraditionalFilesLoaded].GetNew();
                             break;
-                        case 6:
+                        case (int)eBatchStatType.XmlFilesLoaded:
                             row[j] = stat.Stats[eBatchStatType.XmlFilesLoaded].GetNew();
                             break;
                         default:

@@ -253,31 +253,31 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
                 // XML; each loaded, passing, failing). Rows past index 8 are left untouched.
                 switch(rIdx)
                 {
-                    case 0:
+                    case (int)eBatchStatType.FilesLoaded:
                         row[cIdx] = configStats.Stats[eBatchStatType.FilesLoaded].GetNew();
                         break;
-                    case 1:
+                    case (int)eBatchStatType.FilesPassing:
                         row[cIdx] = configStats.Stats[eBatchStatType.FilesPassing].GetNew();
                         break;
-                    case 2:
+                    case (int)eBatchStatType.FilesFailing:
                         row[cIdx] = configStats.Stats[eBatchStatType.FilesFailing].GetNew();
                         break;
-                    case 3:
+                    case (int)eBatchStatType.TraditionalFilesLoaded:
                         row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesLoaded].GetNew();
                         break;
-                    case 4:
+                    case (int)eBatchStatType.TraditionalFilesPassing:
                         row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesPassing].GetNew();
                         break;
-                    case 5:
+                    case (int)eBatchStatType.TraditionalFilesFailing:
                         row[cIdx] = configStats.Stats[eBatchStatType.TraditionalFilesFailing].GetNew();
                         break;
-                    case 6:
+                    case (int)eBatchStatType.XmlFilesLoaded:
                         row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesLoaded].GetNew();
                         break;
-                    case 7:
+                    case (int)eBatchStatType.XmlFilesPassing:
                         row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesPassing].GetNew();
                         break;
-                    case 8:
+                    case (int)eBatchStatType.XmlFilesFailing:
                         row[cIdx] = configStats.Stats[eBatchStatType.XmlFilesFailing].GetNew();
                         break;
                 }

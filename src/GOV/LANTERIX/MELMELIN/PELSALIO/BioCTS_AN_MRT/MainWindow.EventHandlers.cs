@@ -375,9 +375,8 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
 
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-                // Tab index 2 triggers CheckAllowedOptions; reordering the tabs changes which tab
-                // this applies to.
-                if (TabControl.SelectedIndex == 2)
+                // The Options tab triggers CheckAllowedOptions.
+                if (TabControl.SelectedIndex == (int)BioCtsTab.Options)
                 {
                     CheckAllowedOptions();
                 }
