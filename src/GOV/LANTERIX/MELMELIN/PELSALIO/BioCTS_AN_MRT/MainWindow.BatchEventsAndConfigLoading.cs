@@ -526,7 +526,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
         #endregion ================== End Xaml Events ========================================
 
 
-        #region ==================== Out-of-order functions ==========================================
+        #region ==================== Options ==========================================
 
 
         private void ApplyOptions()
@@ -658,7 +658,7 @@ namespace GOV.LANTERIX.MELMELIN.PELSALIO.BioCTS_AN_MRT
             FileOutput.WriteToFile(mrtSummaryPath, MrtReader.AnsiPelsalioMrtSummaryReporter.Summary(), false);
         }
 
-        #endregion ================== End Out-of-order functions ========================================
+        #endregion ================== End Options ========================================
 
 
         #region ==================== Initialize Load ==========================================
